@@ -1,0 +1,182 @@
+/// <summary>
+/// Explicit values from 0 form a dense index. ACHI_LAST equals the count of achievements, so new
+/// entries go before it and it must be renumbered.
+/// </summary>
+public enum AchievementName : uint
+{
+	ACHI_DO_10_STEPS = 0,
+	ACHI_DO_100_STEPS = 1,
+	ACHI_DO_1000_STEPS = 2,
+	ACHI_COMPLETE_LEVEL_1 = 3,
+	ACHI_COMPLETE_LEVEL_2 = 4,
+	ACHI_COMPLETE_LEVEL_3 = 5,
+	/// <summary>
+	/// After level 3, milestones come every 10 levels (11, 21, ... 331), so index 6 + k stands for
+	/// level 10k + 11.
+	/// </summary>
+	ACHI_COMPLETE_LEVEL_11 = 6,
+	ACHI_COMPLETE_LEVEL_21 = 7,
+	ACHI_COMPLETE_LEVEL_31 = 8,
+	ACHI_COMPLETE_LEVEL_41 = 9,
+	ACHI_COMPLETE_LEVEL_51 = 10,
+	ACHI_COMPLETE_LEVEL_61 = 11,
+	ACHI_COMPLETE_LEVEL_71 = 12,
+	ACHI_COMPLETE_LEVEL_81 = 13,
+	ACHI_COMPLETE_LEVEL_91 = 14,
+	ACHI_COMPLETE_LEVEL_101 = 15,
+	ACHI_COMPLETE_LEVEL_111 = 16,
+	ACHI_COMPLETE_LEVEL_121 = 17,
+	ACHI_COMPLETE_LEVEL_131 = 18,
+	ACHI_COMPLETE_LEVEL_141 = 19,
+	ACHI_COMPLETE_LEVEL_151 = 20,
+	ACHI_COMPLETE_LEVEL_161 = 21,
+	ACHI_COMPLETE_LEVEL_171 = 22,
+	ACHI_COMPLETE_LEVEL_181 = 23,
+	ACHI_COMPLETE_LEVEL_191 = 24,
+	ACHI_COMPLETE_LEVEL_201 = 25,
+	ACHI_COMPLETE_LEVEL_211 = 26,
+	ACHI_COMPLETE_LEVEL_221 = 27,
+	ACHI_COMPLETE_LEVEL_231 = 28,
+	ACHI_COMPLETE_LEVEL_241 = 29,
+	ACHI_COMPLETE_LEVEL_251 = 30,
+	ACHI_COMPLETE_LEVEL_261 = 31,
+	ACHI_COMPLETE_LEVEL_271 = 32,
+	ACHI_COMPLETE_LEVEL_281 = 33,
+	ACHI_COMPLETE_LEVEL_291 = 34,
+	ACHI_COMPLETE_LEVEL_301 = 35,
+	ACHI_COMPLETE_LEVEL_311 = 36,
+	ACHI_COMPLETE_LEVEL_321 = 37,
+	ACHI_COMPLETE_LEVEL_331 = 38,
+	ACHI_LAST = 39
+};
+
+/// <summary>
+/// Order matters wherever these values are compared or stored as numbers; add new types at the end.
+/// </summary>
+public enum ActorType
+{
+	INVALID,
+	PLAYER,
+	SLOW_ENEMY,
+	FAST_ENEMY,
+	PATROL_ENEMY,
+	FAST_PATROL_ENEMY,
+	GHOST_ENEMY,
+	MIRROR_ENEMY
+}
+
+/// <summary>
+/// The first three are free and the next three premium, in the same difficulty order, so premium
+/// equals free plus 3.
+/// </summary>
+public enum DailyLevelType
+{
+	DAILY_FREE_NORMAL = 0,
+	DAILY_FREE_HARD = 1,
+	DAILY_FREE_INSANE = 2,
+	DAILY_PREMIUM_NORMAL = 3,
+	DAILY_PREMIUM_HARD = 4,
+	DAILY_PREMIUM_INSANE = 5
+}
+
+/// <summary>
+/// Values are explicit, so new messages should take new numbers instead of renumbering existing
+/// ones.
+/// </summary>
+public enum MessageType
+{
+	MSG_NONE = 0,
+	MSG_WELCOME = 1,
+	MSG_UNLOCKING_LEVELS = 2,
+	MSG_NEW_FEATURES = 3,
+	MSG_SLOW_ENEMY_TUTORIAL = 4,
+	MSG_TRAP_TUTORIAL = 5,
+	MSG_BUTTON_TUTORIAL = 6,
+	MSG_SWITCH_TUTORIAL = 7,
+	MSG_FAST_ENEMY_TUTORIAL = 8,
+	MSG_TELEPORT_TUTORIAL = 9,
+	MSG_PATROL_TUTORIAL = 10,
+	MSG_ACTIVABLE_TELEPORT_TUTORIAL = 11,
+	MSG_SINGLE_BOOSTER_TUTORIAL = 12,
+	MSG_BRIDGE_TUTORIAL = 13,
+	MSG_MULTI_BOOSTER_TUTORIAL = 14,
+	MSG_ENEMY_BRIDGE_TUTORIAL = 15,
+	MSG_DISPLACER_TUTORIAL = 16,
+	MSG_REWINDER_TUTORIAL = 17,
+	MSG_SWITCHER_MULTI_TUTORIAL = 18,
+	MSG_SWITCHER_SINGLE_TUTORIAL = 19,
+	MSG_FAST_PATROL_TUTORIAL = 20,
+	MSG_SINGLE_UPGRADER_TUTORIAL = 21,
+	MSG_GHOST_ENEMY_TUTORIAL = 22,
+	MSG_UPGRADER_TUTORIAL = 23,
+	MSG_PRESSURE_BUTTON_TUTORIAL = 24,
+	MSG_MIRROR_ENEMY_TUTORIAL = 25,
+	MSG_FALLING_GROUND_TUTORIAL = 26,
+	MSG_ACTIVABLE_EXIT_TUTORIAL = 27,
+	MSG_MOVE_INSTRUCTIONS = 28,
+	MSG_MOVE_INSTRUCTIONS_UP = 29,
+	MSG_MOVE_INSTRUCTIONS_DOWN = 30,
+	MSG_MOVE_INSTRUCTIONS_RIGHT = 31,
+	MSG_MOVE_INSTRUCTIONS_LEFT = 32,
+	MSG_LAST_FREE_LEVEL = 33,
+	MSG_LAST_GAME_LEVEL = 34,
+	MSG_VERY_HARD_LEVEL = 35
+}
+
+/// <summary>
+/// INVALID is the default value and marks a move that is not a walk, as teleports use it.
+/// </summary>
+public enum MoveDirection
+{
+	INVALID,
+	NORTH_EAST,
+	SOUTH_EAST,
+	SOUTH_WEST,
+	NORTH_WEST
+};
+
+public enum StatsReason
+{
+	LOGIN = 0,
+	STORY_PROGRESS = 1,
+	DAILY_PROGRESS = 2,
+	SPECIAL_OFFER_CLICKED = 3,
+	OTHER = 4
+}
+
+/// <summary>
+/// Load matches on names through ToString, so renaming a member breaks level files that use that
+/// name.
+/// </summary>
+public enum TileType
+{
+	EMPTY,
+	WALL,
+	GROUND,
+	RETRACTABLE_WALL,
+	ACTIVATOR,
+	TRAP,
+	PIT,
+	EXIT,
+	BRIDGE,
+	TELEPORT,
+	START,
+	CROSS_BRIDGE,
+	CROSS_RAIL,
+	NS_BRIDGE,
+	NS_RAIL,
+	WE_BRIDGE,
+	WE_RAIL,
+	BOOSTER,
+	BUTTON,
+	EFFECT,
+	DISPLACER,
+	SINGLE_REWIND,
+	ACTIVABLE_TELEPORT,
+	SINGLE_BOOSTER,
+	SINGLE_UPGRADER,
+	UPGRADER,
+	FALLING_GROUND,
+	ACTIVABLE_EXIT,
+	PRESSURE_BUTTON
+};
