@@ -21,6 +21,10 @@ namespace Facebook.Unity
 		IDictionary<string, object> Extras { get; }
 	}
 
+	public interface IAppInviteResult : IResult
+	{
+	}
+
 	public interface IAppRequestResult : IResult
 	{
 		string RequestID { get; }
