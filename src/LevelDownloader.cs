@@ -12,8 +12,10 @@ using UnityEngine.UI;
 /// </summary>
 public class LevelDownloader : MonoBehaviour {
 
-	public static readonly string sourceServer = "https://cdn.levels.example/cbscp0x";
-	public static readonly string statsServer = "https://cdn.levels.example/home2";
+	// The LEVEL_SERVER setting points the game at another server, such as a local stand-in.
+	public static readonly string server = Environment.GetEnvironmentVariable("LEVEL_SERVER") ?? "https://cdn.levels.example";
+	public static readonly string sourceServer = server + "/cbscp0x";
+	public static readonly string statsServer = server + "/home2";
 
 	/// <summary>
 	/// Premium level names are drawn from 0 up to but not including these counts, so a pool of

@@ -73,7 +73,7 @@ public class MainMenuUpdate : MonoBehaviour {
 
     public void GoToPlayStorePage() {
         try {
-            Application.OpenURL("market://details?id=YOUR_APP_ID");
+            Application.OpenURL("market://details?id=cz.fentalor.escapethecube");
         } catch (Exception e) {
             Debug.Log("GoToPlayStore error: " + e.Message);
         }

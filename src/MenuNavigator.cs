@@ -114,7 +114,7 @@ public class MenuNavigator : MonoBehaviour {
 			// Show we gave some love...
 			GameState.gstate.RateRequestShown(true);
 			
-			Application.OpenURL("market://details?id=YOUR_APP_ID");
+			Application.OpenURL("market://details?id=cz.fentalor.escapethecube");
 		} catch (Exception e) {
 			Debug.Log("GoToPlayStore error: " + e.Message);
 		}
