@@ -1,0 +1,158 @@
+// The host: starts the game as the engine would and hands it typed commands, one a line.
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class Host
+{
+    /// <summary> Game time run after each command. </summary>
+    public const float CommandSeconds = 3f;
+
+    static bool fingerDown;
+    static Vector2 finger;
+
+    public static void Main()
+    {
+        Scenes.Start();
+        Engine.Run(CommandSeconds);
+        string line;
+        while (!Engine.HasQuit && (line = Console.ReadLine()) != null)
+        {
+            if (line.Trim() == "quit")
+                Engine.Quit();
+            else if (!Run(line))
+                Engine.Print("unknown command: " + line);
+        }
+        if (!Engine.HasQuit)
+            Engine.Quit();
+    }
+
+    /// <summary> Runs one command and then 3 s of game time; false for a command it does not know. </summary>
+    public static bool Run(string line)
+    {
+        string[] w = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        if (w.Length == 0)
+            return true;
+        float[] n = w.Skip(1).Select(s => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : 0f).ToArray();
+        switch (w[0])
+        {
+            case "tap":
+                Touch(TouchPhase.Began, n[0], n[1]);
+                Touch(TouchPhase.Ended, n[0], n[1]);
+                break;
+            case "swipe":
+                Touch(TouchPhase.Began, n[0], n[1]);
+                Touch(TouchPhase.Moved, n[2], n[3]);
+                Touch(TouchPhase.Ended, n[2], n[3]);
+                break;
+            case "touch":
+                Touch(TouchPhase.Began, n[0], n[1]);
+                fingerDown = true;
+                break;
+            case "move":
+                Touch(TouchPhase.Moved, n[0], n[1]);
+                break;
+            case "release":
+                Touch(TouchPhase.Ended, finger.x, finger.y);
+                fingerDown = false;
+                break;
+            case "back":
+                Engine.KeyUp(KeyCode.Escape);
+                Frame();
+                break;
+            case "press":
+                if (!Press(w[1], w.Length > 2 ? w[2] : null))
+                    Engine.Print("nothing active has " + w[1]);
+                break;
+            case "wait":
+                Advance(n[0]);
+                break;
+            case "pause":
+                Engine.Pause(true);
+                break;
+            case "resume":
+                Engine.Pause(false);
+                break;
+            case "offline":
+                Application.internetReachability = NetworkReachability.NotReachable;
+                break;
+            case "online":
+                Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+                break;
+            case "show":
+                Show();
+                return true;
+            default:
+                return false;
+        }
+        Advance(CommandSeconds);
+        return true;
+    }
+
+    static void Touch(TouchPhase phase, float x, float y)
+    {
+        Vector2 at = new Vector2(x, y);
+        Engine.SetTouches(new Touch(phase, at, at - finger));
+        finger = at;
+        Engine.Frame();
+    }
+
+    static void Frame()
+    {
+        if (fingerDown)
+            Engine.SetTouches(new Touch(TouchPhase.Stationary, finger, Vector2.zero));
+        Engine.Frame();
+    }
+
+    static void Advance(float seconds)
+    {
+        for (int i = 0; i < (int)Math.Round(seconds * 60f) && !Engine.HasQuit; i++)
+            Frame();
+    }
+
+    /// <summary> Calls public method NAME, as its button would, on the first active component that has it. </summary>
+    public static bool Press(string name, string arg)
+    {
+        var objects = Engine.Objects().Where(o => o.activeInHierarchy);
+        foreach (GameObject go in objects.Where(o => !Scenes.Kept.Contains(o)).Concat(objects.Where(Scenes.Kept.Contains)))
+        {
+            foreach (MonoBehaviour c in go.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.gameObject == go))
+            {
+                MethodInfo m = c.GetType().GetMethods().FirstOrDefault(x => x.Name == name &&
+                    x.DeclaringType != typeof(MonoBehaviour) && x.GetParameters().Length == (arg == null ? 0 : 1));
+                if (m == null || !c.enabled)
+                    continue;
+                object[] args = arg == null ? null : new[] { Convert.ChangeType(arg, m.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) };
+                m.Invoke(c, args);
+                return true;
+            }
+        }
+        return false;
+    }
+
+    /// <summary> The scene's name and each active object: name, position, text or button state. </summary>
+    public static void Show()
+    {
+        Engine.Print("scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        foreach (GameObject go in Engine.Objects().Where(o => o.activeInHierarchy))
+        {
+            string line = "  " + go.name;
+            Vector3 p = go.transform.position;
+            if (p.x != 0 || p.y != 0 || p.z != 0)
+                line += string.Format(CultureInfo.InvariantCulture, " ({0:0.##}, {1:0.##}, {2:0.##})", p.x, p.y, p.z);
+            Text text = go.GetComponent<Text>();
+            if (text != null && !string.IsNullOrEmpty(text.text))
+                line += " \"" + text.text.Replace("\n", "\\n") + "\"";
+            Button button = go.GetComponent<Button>();
+            if (button != null)
+                line += button.interactable ? " [enabled]" : " [disabled]";
+            Image image = go.GetComponent<Image>();
+            if (image != null && !image.enabled)
+                line += " [hidden]";
+            Engine.Print(line);
+        }
+    }
+}
