@@ -35,10 +35,16 @@ public abstract class World : IDisposable
 
     protected World()
     {
-        Engine.Reset();
         Directory.CreateDirectory(SaveFolder);
-        Application.persistentDataPath = SaveFolder;
         Engine.Print = Output.Add;
+        NewProcess();
+    }
+
+    /// <summary> The engine and the game's statics as a new process of the app has them. </summary>
+    void NewProcess()
+    {
+        Engine.Reset();
+        Application.persistentDataPath = SaveFolder;
         GameState.sessionStatsSent = false;
         SetStatic(typeof(GameState), "specialOfferRoll", -1);
         SetStatic(typeof(GameLoop), "bSpecialOfferHomeCalled", false);
@@ -78,8 +84,7 @@ public abstract class World : IDisposable
     protected void Restart()
     {
         Engine.Quit();
-        Engine.Reset();
-        Application.persistentDataPath = SaveFolder;
+        NewProcess();
         Start();
     }
 
