@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -19,5 +20,20 @@ public class StartTests : World
 
         Assert.DoesNotContain(Output, l => l.StartsWith("[log] Failed to load"));
         Assert.DoesNotContain(Output, l => l.StartsWith("[log] Generated guid"));
+    }
+
+    [Fact]
+    public void StartPlaysMusicAndActivatesFacebookAgainOnResume()
+    {
+        Start();
+
+        Assert.Contains("[sound] music", Output);
+        Assert.Equal(new[] { "[facebook] init", "[facebook] activate app" }, Output.Where(l => l.StartsWith("[facebook]")));
+
+        Output.Clear();
+        Run("pause");
+        Assert.DoesNotContain(Output, l => l.StartsWith("[facebook]"));
+        Run("resume");
+        Assert.Equal(new[] { "[facebook] activate app" }, Output.Where(l => l.StartsWith("[facebook]")));
     }
 }

@@ -1,0 +1,33 @@
+using System.Linq;
+using Xunit;
+
+public class SettingsTests : World
+{
+    [Fact]
+    public void MusicSoundAndFastAnimationsAreKeptAndSilenceTheGame()
+    {
+        Start();
+        Run("press SetMusicEnabled false", "press SetSoundEnabled false", "press SetFastAnimationsEnabled false");
+        Output.Clear();
+        Restart();
+
+        Assert.False(GameState.gstate.IsMusicEnabled());
+        Assert.False(GameState.gstate.IsSoundEnabled());
+        Assert.False(GameState.gstate.IsFastAnimationsEnabled());
+        Run("press MainMenuPlay", "press LevelMenuBack");
+        Assert.DoesNotContain(Output, l => l.StartsWith("[sound]"));
+    }
+
+    [Fact]
+    public void MusicStartsOnceAcrossScenesAndPausesPlaysAndStopsOnRequest()
+    {
+        Start();
+        Run("press MainMenuPlay", "press LevelMenuBack");
+        Assert.Single(Output, "[sound] music");
+
+        Output.Clear();
+        Run("press PauseMusic", "press PlayMusic", "press StopMusic");
+        Assert.Equal(new[] { "[sound] pause music", "[sound] music", "[sound] stop music" },
+            Output.Where(l => l.Contains("music")));
+    }
+}
