@@ -8,6 +8,7 @@ using Xunit;
 public class MenuTests : World
 {
     const string Store = "market://details?id=";
+    const string Short = "TILE START 0 0\nTILE GROUND 1 0\nTILE EXIT 2 0";
 
     static void Complete(int first, int last)
     {
@@ -21,15 +22,6 @@ public class MenuTests : World
     static void OfferRoll(int roll)
     {
         typeof(GameState).GetField("specialOfferRoll", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, roll);
-    }
-
-    static void PlayDaily(DailyLevelType type, int seed)
-    {
-        GameState.gstate.SetDailyLevelData(type, "TILE START 0 0\nTILE GROUND 1 0\nTILE EXIT 2 0");
-        GameState.gstate.ActivateDailyLevel(type);
-        UnityEngine.Random.InitState(seed);
-        UnityEngine.SceneManagement.SceneManager.LoadScene("GameWorld");
-        Engine.Run(3);
     }
 
     static string Number(int window) => Find("LevelWindow" + window).GetComponentInChildren<Text>().text;
@@ -145,7 +137,7 @@ public class MenuTests : World
         Complete(5, 5);
         Run("press LevelMenuBack", "press MainMenuDaily");
         Assert.Equal("DailyMenu", Scene);
-        PlayDaily(DailyLevelType.DAILY_FREE_NORMAL, 0);
+        PlayDaily(Short, DailyLevelType.DAILY_FREE_NORMAL, 0);
         Run("press GameWorldToMenu");
         Assert.Equal("DailyMenu", Scene);
         Run("back");
@@ -326,7 +318,7 @@ public class MenuTests : World
         Assert.True(Shown("InGamePanel"));
         Assert.False(Shown("SaleButton"));
 
-        PlayDaily(DailyLevelType.DAILY_FREE_NORMAL, 0);
+        PlayDaily(Short, DailyLevelType.DAILY_FREE_NORMAL, 0);
         Assert.True(Shown("InGamePanel"));
         Assert.False(Shown("SaleButton"));
     }
@@ -335,7 +327,7 @@ public class MenuTests : World
     public void NagPanelOnDailyLevelsClosesBackToTheGameAndStopsAfterAPurchase()
     {
         Start();
-        PlayDaily(DailyLevelType.DAILY_FREE_NORMAL, 5);
+        PlayDaily(Short, DailyLevelType.DAILY_FREE_NORMAL, 5);
         Assert.True(Shown("NagPanel"));
 
         Run("press CloseNagPanel");
@@ -344,7 +336,7 @@ public class MenuTests : World
 
         GameState.gstate.PurchaseSupport(1);
         Run("press GameWorldToMenu", "press DailyMenuBack");
-        PlayDaily(DailyLevelType.DAILY_FREE_NORMAL, 5);
+        PlayDaily(Short, DailyLevelType.DAILY_FREE_NORMAL, 5);
         Assert.True(Shown("InGamePanel"));
         Assert.False(Shown("NagPanel"));
     }
@@ -376,7 +368,7 @@ public class MenuTests : World
         Run("press SocialShareVictory");
         Assert.Contains(Output, l => l.StartsWith("[java] intent.putExtra(\"EXTRA_TEXT\", \"I just won level 1 "));
 
-        PlayDaily(DailyLevelType.DAILY_PREMIUM_HARD, 0);
+        PlayDaily(Short, DailyLevelType.DAILY_PREMIUM_HARD, 0);
         Run("press SocialShareVictory");
         Assert.Contains(Output, l => l.StartsWith("[java] intent.putExtra(\"EXTRA_TEXT\", \"I just won a hard challenge "));
     }

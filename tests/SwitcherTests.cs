@@ -48,7 +48,7 @@ public class SwitcherTests : World
     public void TimedSwitchCountsDownOnScreenAndOpensTheWall()
     {
         Start();
-        TileTests.Level("TILE START 0 0\nTILE GROUND 0 1\nTILE RETRACTABLE_WALL 1 0 1\nSWITCHER MULTI 2 1 0");
+        PlayDaily("TILE START 0 0\nTILE GROUND 0 1\nTILE RETRACTABLE_WALL 1 0 1\nSWITCHER MULTI 2 1 0");
         Assert.Equal("switch in: 2", TextOf("SwitcherText"));
 
         Run("tap 800 400");

@@ -18,16 +18,6 @@ public class TileTests : World
 
     internal static Func<int, int, Tile> Board(params Tile[] tiles) => (x, z) => tiles.FirstOrDefault(t => t.IsAt(x, z));
 
-    /// <summary> Plays the level as a daily level (seeded so that no nag panel shows); the host must be started. </summary>
-    internal static void Level(string data)
-    {
-        GameState.gstate.SetDailyLevelData(DailyLevelType.DAILY_FREE_NORMAL, data);
-        GameState.gstate.ActivateDailyLevel(DailyLevelType.DAILY_FREE_NORMAL);
-        UnityEngine.Random.InitState(1);
-        UnityEngine.SceneManagement.SceneManager.LoadScene("GameWorld");
-        Engine.Run(Host.CommandSeconds);
-    }
-
     static GameObject Model(string tag = "tile_active_part")
     {
         GameObject model = new GameObject("model"), part = new GameObject("part");
@@ -46,8 +36,6 @@ public class TileTests : World
     }
 
     static string At(Actor a) => a.GetPosition().x + " " + a.GetPosition().z;
-
-    static string At(string avatar) => (int)Math.Round(Find(avatar).transform.position.x) + " " + (int)Math.Round(Find(avatar).transform.position.z);
 
     [Fact]
     public void GroundTakesThePlayerAlwaysAndOneEnemyAtATime()
@@ -179,7 +167,7 @@ public class TileTests : World
     public void TeleportAndDisplacerCarryThePlayerOnToTheExit()
     {
         Start();
-        Level("TILE START 0 0\nTILE TELEPORT 1 0 3 0\nTILE DISPLACER 3 0 0\nTILE EXIT 3 1");
+        PlayDaily("TILE START 0 0\nTILE TELEPORT 1 0 3 0\nTILE DISPLACER 3 0 0\nTILE EXIT 3 1");
         Run("tap 800 400");
 
         Assert.Equal("3 1", At("PlayerPfb0(Clone)"));
@@ -227,7 +215,7 @@ public class TileTests : World
     public void PickingUpARewindSendsEnemiesBackToTheirStart()
     {
         Start();
-        Level("TILE START 0 0\nTILE GROUND 0 1\nTILE SINGLE_REWIND 1 0\nTILE GROUND 2 0\nTILE GROUND 3 0\nTILE GROUND 4 0\n" +
+        PlayDaily("TILE START 0 0\nTILE GROUND 0 1\nTILE SINGLE_REWIND 1 0\nTILE GROUND 2 0\nTILE GROUND 3 0\nTILE GROUND 4 0\n" +
             "TILE GROUND 5 0\nTILE GROUND 6 0\nACTOR SLOW_ENEMY 6 0");
         Run("tap 800 1400", "tap 200 400");
         Assert.Equal("4 0", At("EnemyPfb(Clone)"));
@@ -351,7 +339,7 @@ public class TileTests : World
     public void LockedExitWinsOnlyAfterAnEnemyOpenedIt()
     {
         Start();
-        Level("TILE START 0 0\nTILE GROUND 0 1\nTILE ACTIVABLE_EXIT 1 0\nTILE GROUND 2 0\nTILE GROUND 3 0\nTILE GROUND 4 0\n" +
+        PlayDaily("TILE START 0 0\nTILE GROUND 0 1\nTILE ACTIVABLE_EXIT 1 0\nTILE GROUND 2 0\nTILE GROUND 3 0\nTILE GROUND 4 0\n" +
             "ACTOR PATROL_ENEMY 4 0 1 0 4 0");
         Run("tap 800 400");
         Assert.Equal("1 0", At("PlayerPfb0(Clone)"));

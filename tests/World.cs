@@ -100,6 +100,23 @@ public abstract class World : IDisposable
         Run("press MainMenuPlay", "press LevelWindowClick " + level, "press LevelMenuPlay");
     }
 
+    /// <summary> Plays level data as a daily level of that type; seed 1 gives no nag panel, seed 5 gives one. </summary>
+    protected static void PlayDaily(string data, DailyLevelType type = DailyLevelType.DAILY_FREE_NORMAL, int seed = 1)
+    {
+        GameState.gstate.SetDailyLevelData(type, data);
+        GameState.gstate.ActivateDailyLevel(type);
+        UnityEngine.Random.InitState(seed);
+        UnityEngine.SceneManagement.SceneManager.LoadScene("GameWorld");
+        Engine.Run(Host.CommandSeconds);
+    }
+
+    /// <summary> Grid x and z of the shown object. </summary>
+    protected static string At(string name)
+    {
+        Vector3 p = Find(name).transform.position;
+        return (int)Math.Round(p.x) + " " + (int)Math.Round(p.z);
+    }
+
     protected static GameObject Find(string name)
     {
         return Engine.Objects().LastOrDefault(o => o.name == name && o.activeInHierarchy);

@@ -5,16 +5,6 @@ using Xunit;
 
 public class WorldTests : World
 {
-    static void PlayDaily(string level)
-    {
-        GameState.gstate.SetDailyLevelData(DailyLevelType.DAILY_FREE_NORMAL, level);
-        GameState.gstate.ActivateDailyLevel(DailyLevelType.DAILY_FREE_NORMAL);
-        UnityEngine.Random.InitState(1); // checked: no nag panel with this seed
-        UnityEngine.SceneManagement.SceneManager.LoadScene("GameWorld");
-        Engine.Run(3);
-        Assert.False(Shown("NagPanel"));
-    }
-
     static void Tap(float x, float y)
     {
         Engine.SetTouches(new Touch(TouchPhase.Began, new Vector2(x, y), Vector2.zero));
