@@ -95,7 +95,7 @@ public static class Host
     static void Touch(TouchPhase phase, float x, float y)
     {
         Vector2 at = new Vector2(x, y);
-        Engine.SetTouches(new Touch(phase, at, at - finger));
+        Engine.SetTouches(new Touch(phase, at));
         finger = at;
         Engine.Frame();
     }
@@ -103,7 +103,7 @@ public static class Host
     static void Frame()
     {
         if (fingerDown)
-            Engine.SetTouches(new Touch(TouchPhase.Stationary, finger, Vector2.zero));
+            Engine.SetTouches(new Touch(TouchPhase.Stationary, finger));
         Engine.Frame();
     }
 

@@ -7,9 +7,9 @@ public class WorldTests : World
 {
     static void Tap(float x, float y)
     {
-        Engine.SetTouches(new Touch(TouchPhase.Began, new Vector2(x, y), Vector2.zero));
+        Engine.SetTouches(new Touch(TouchPhase.Began, new Vector2(x, y)));
         Engine.Frame();
-        Engine.SetTouches(new Touch(TouchPhase.Ended, new Vector2(x, y), Vector2.zero));
+        Engine.SetTouches(new Touch(TouchPhase.Ended, new Vector2(x, y)));
         Engine.Frame();
     }
 

@@ -17,20 +17,12 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine, null);
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var method = Engine.FindMethod(GetType(), methodName, 0);
-            return method == null ? null : Engine.StartCoroutine(this, (IEnumerator)method.Invoke(this, null), methodName);
-        }
-
         // Stops only the coroutines started by that name, as the engine does.
         public void StopCoroutine(string methodName)
         {
             foreach (var c in Engine.coroutines)
                 if (c.owner == this && c.methodName == methodName) c.done = true;
         }
-
-        public void Invoke(string methodName, float time) => Engine.invokes.Add(new Engine.Invocation(this, methodName, Engine.Now + time, 0f));
 
         public void InvokeRepeating(string methodName, float time, float repeatRate)
             => Engine.invokes.Add(new Engine.Invocation(this, methodName, Engine.Now + time, repeatRate));

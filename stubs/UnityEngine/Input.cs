@@ -9,16 +9,14 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public Touch(TouchPhase phase, Vector2 position, Vector2 deltaPosition)
+        public Touch(TouchPhase phase, Vector2 position)
         {
             this.phase = phase;
             this.position = position;
-            this.deltaPosition = deltaPosition;
         }
 
         public TouchPhase phase { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
     }
 
     // Holds what the host set for the current frame (Engine.SetTouches, Engine.KeyUp).
@@ -59,6 +57,5 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime => 1f / 60f;
-        public static float time => (float)Engine.Now;
     }
 }
