@@ -102,9 +102,7 @@ public static class Scenes
     {
         Navigator();
         GameObject canvas = Make("Canvas");
-        GameObject holder = new GameObject("LevelSwitcher");
-        holder.SetActive(false);
-        LevelSwitcher levels = holder.AddComponent<LevelSwitcher>();
+        LevelSwitcher levels = Make("LevelSwitcher", typeof(LevelSwitcher)).GetComponent<LevelSwitcher>();
         levels.visitShopPanel = Panel("VisitShopPanel", canvas);
         levels.gameProgressText = Label("ProgressText", canvas);
         levels.gamePodiumText = Label("PodiumText", canvas);
@@ -116,7 +114,6 @@ public static class Scenes
             Label("Number", window);
             levels.levelWindows[i] = window;
         }
-        holder.SetActive(true);
     }
 
     static void DailyMenu()
