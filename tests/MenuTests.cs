@@ -10,15 +10,6 @@ public class MenuTests : World
     const string Store = "market://details?id=";
     const string Short = "TILE START 0 0\nTILE GROUND 1 0\nTILE EXIT 2 0";
 
-    static void Complete(int first, int last)
-    {
-        for (int n = first; n <= last; n++)
-        {
-            GameState.gstate.SetCurrentLevel(n);
-            GameState.gstate.CompleteCurrentLevel();
-        }
-    }
-
     static void OfferRoll(int roll)
     {
         typeof(GameState).GetField("specialOfferRoll", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, roll);
@@ -30,7 +21,6 @@ public class MenuTests : World
     static bool Interactable(string name) => Find(name).GetComponent<Button>().interactable;
     int Stats(string reason) => ServerLog.ToString().Split('\n').Count(l => l.Contains("rsn=" + reason));
 
-    // Job 2
     [Fact]
     public void MainMenuShowsVersionAndLockedChallengeAndSendsLoginStatsOnce()
     {
@@ -84,7 +74,6 @@ public class MenuTests : World
         Assert.True(Shown("SaleIndicator"));
     }
 
-    // Job 3
     [Fact]
     public void EachMainMenuButtonLoadsItsSceneWithAClickAndItsBackReturns()
     {
@@ -144,7 +133,6 @@ public class MenuTests : World
         Assert.Equal("MainMenu", Scene);
     }
 
-    // Job 4
     [Fact]
     public void LevelMenuShowsNumberedWindowsWithTrophiesAndPlaysThePickedLevel()
     {
@@ -213,7 +201,6 @@ public class MenuTests : World
         Assert.Equal("top 1%", TextOf("PodiumText"));
     }
 
-    // Job 9
     [Fact]
     public void RatePanelAfter23LevelsOpensTheStoreOnceForGood()
     {
@@ -265,7 +252,6 @@ public class MenuTests : World
         Assert.False(Shown("RatePanel"));
     }
 
-    // Job 10
     [Fact]
     public void SpecialOfferShowsInMenuAndGameAndSendsItsStatsOnce()
     {
@@ -341,7 +327,6 @@ public class MenuTests : World
         Assert.False(Shown("NagPanel"));
     }
 
-    // Job 15
     [Fact]
     public void ShareFromTheMainMenuSendsTheStoreLinkThroughAChooser()
     {

@@ -134,12 +134,12 @@ public class PlayTests : Board
         Assert.DoesNotContain("[sound] achievement", Output);
 
         Run(PlusX);
-        Assert.Equal(Achievements.GetAchievementTitle(AchievementName.ACHI_DO_10_STEPS), TextOf("AchievementText"));
+        Assert.Equal("Do 10 steps", TextOf("AchievementText"));
         Assert.Contains("[anim] AchievementBanner: AchievementEarned", Output);
         Assert.Equal(1, Count("[sound] achievement"));
 
         Run(PlusX);
-        Assert.Equal(Achievements.GetAchievementTitle(AchievementName.ACHI_COMPLETE_LEVEL_1), TextOf("AchievementText"));
+        Assert.Equal("Complete level 1", TextOf("AchievementText"));
         Assert.Equal(2, Count("[sound] achievement"));
 
         Run("press RestartLevel", PlusX, PlusX, PlusX);

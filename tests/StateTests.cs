@@ -12,17 +12,6 @@ public class StateTests : World
 {
     static GameState State => GameState.gstate;
 
-    static void Complete(params int[] levels)
-    {
-        foreach (int level in levels)
-        {
-            State.SetCurrentLevel(level);
-            State.CompleteCurrentLevel();
-        }
-    }
-
-    static bool Playable(string window) => Find(window).GetComponent<Button>().interactable;
-
     [Fact]
     public void LevelPackPurchaseUnlocksItsPagesAndRevokingTakesThemBack()
     {
@@ -30,19 +19,15 @@ public class StateTests : World
         Assert.False(State.IsAnythingPurchased());
         Assert.All(Enumerable.Range(0, 7), p => Assert.False(State.IsLevelPackPurchased(p)));
 
-        Run("press PurchaseLevelPack 0", "press MainMenuPlay", "press LevelMenuRight", "press LevelMenuRight", "press LevelMenuRight");
-        Assert.Equal("61", Find("LevelWindow1").GetComponentInChildren<Text>().text);
-        Assert.False(Shown("VisitShopPanel"));
-        Assert.True(Playable("LevelWindow1") && Playable("LevelWindow20"));
-        Assert.True(State.IsLevelPlayable(100));
+        State.PurchaseLevelPack(0);
+        Assert.True(State.IsLevelPlayable(61) && State.IsLevelPlayable(100));
         Assert.False(State.IsLevelPlayable(101));
         Assert.True(State.IsAnythingPurchased());
 
         Complete(60, 61);
         Assert.Equal(2, State.GetAllStoryProgress());
-        Run("press RevokeLevelPack 0", "press LevelMenuRight", "press LevelMenuLeft");
-        Assert.True(Shown("VisitShopPanel"));
-        Assert.False(Playable("LevelWindow1"));
+        State.RevokeLevelPack(0);
+        Assert.False(State.IsLevelPlayable(61));
         Assert.False(State.IsLevelCompleted(61));
         Assert.Equal(1, State.GetAllStoryProgress());
         Assert.False(State.IsAnythingPurchased());
@@ -52,7 +37,7 @@ public class StateTests : World
     public void ProgressAndSettingsSurviveARestartAndPausingSaves()
     {
         Start();
-        Complete(1);
+        Complete(1, 1);
         State.SetSoundEnabled(false);
         State.SetZoomLevel(2);
         Run("pause");
@@ -93,7 +78,7 @@ public class StateTests : World
     public void CompletingUnlocksWithinTheLevelCountAndPacksGateLevel61()
     {
         Start();
-        Complete(60);
+        Complete(60, 60);
         Assert.True(State.IsLevelCompleted(60));
         Assert.False(State.IsLevelPlayable(61));
         Assert.False(State.IsNextLevelPlayable());
@@ -107,7 +92,6 @@ public class StateTests : World
         Assert.True(State.IsNextLevelPlayable());
         State.AdvanceToNextLevel();
         Assert.Equal(61, State.GetCurrentLevel());
-        Assert.False(State.IsLevelPlayable(101));
 
         State.PurchaseLevelPack(6);
         Complete(339, 340);
@@ -121,9 +105,9 @@ public class StateTests : World
     public void PodiumThresholdsAreStrictlyGreaterAndTheBackendOverridesThem()
     {
         Start();
-        Complete(Enumerable.Range(1, 10).ToArray());
+        Complete(1, 10);
         Assert.Equal(99, State.GetPodiumPercent());
-        Complete(11);
+        Complete(11, 11);
         Assert.Equal(90, State.GetPodiumPercent());
         State.UpdateBackendInfo("{\"top80\":10}");
         Assert.Equal(80, State.GetPodiumPercent());

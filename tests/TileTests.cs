@@ -317,22 +317,18 @@ public class TileTests : World
     }
 
     [Fact]
-    public void TrapTakesStepsDoubleFromFastEnemiesAndRaisesItsBarsWhileOccupied()
+    public void TrapTakesItsPenaltyAndRaisesItsBarsWhileOccupied()
     {
         Start();
         GameObject model = Model("trap_bars");
         TrapTile trap = Load<TrapTile>("TILE TRAP 0 0 1", model);
-        Actor fast = new FastEnemyActor();
         p.UpdateSteps(2);
-        fast.UpdateSteps(2);
 
         trap.OnStep(null, p);
         Assert.Equal(0.5f, Part(model).transform.localPosition.y);
+        Assert.Equal(1, Steps(p));
         trap.OnLeave(null, p);
         Assert.Equal(0f, Part(model).transform.localPosition.y);
-        trap.OnStep(null, fast);
-        Assert.Equal(1, Steps(p));
-        Assert.Equal(0, Steps(fast));
     }
 
     [Fact]

@@ -110,6 +110,16 @@ public abstract class World : IDisposable
         Engine.Run(Host.CommandSeconds);
     }
 
+    /// <summary> Story levels FIRST to LAST done, as the game records a win. </summary>
+    protected static void Complete(int first, int last)
+    {
+        for (int n = first; n <= last; n++)
+        {
+            GameState.gstate.SetCurrentLevel(n);
+            GameState.gstate.CompleteCurrentLevel();
+        }
+    }
+
     /// <summary> Grid x and z of the shown object. </summary>
     protected static string At(string name)
     {
