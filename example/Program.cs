@@ -113,9 +113,17 @@ public static class Host
             Frame();
     }
 
+    /// <summary> The game's store is not here: nothing pressed in the host may buy. </summary>
+    static readonly string[] Purchases = { "PurchaseLevelPack", "PurchaseSupport", "EnableAllLevels" };
+
     /// <summary> Calls public method NAME, as its button would, on the first active component that has it. </summary>
     public static bool Press(string name, string arg)
     {
+        if (Purchases.Contains(name))
+        {
+            Engine.Print("nothing can be bought here: " + name);
+            return true;
+        }
         var objects = Engine.Objects().Where(o => o.activeInHierarchy);
         foreach (GameObject go in objects.Where(o => !Scenes.Kept.Contains(o)).Concat(objects.Where(Scenes.Kept.Contains)))
         {
@@ -125,8 +133,17 @@ public static class Host
                     x.DeclaringType != typeof(MonoBehaviour) && x.GetParameters().Length == (arg == null ? 0 : 1));
                 if (m == null || !c.enabled)
                     continue;
-                object[] args = arg == null ? null : new[] { Convert.ChangeType(arg, m.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) };
-                m.Invoke(c, args);
+                try
+                {
+                    object[] args = arg == null ? null : new[] { Convert.ChangeType(arg, m.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) };
+                    m.Invoke(c, args);
+                }
+                catch (Exception e)
+                {
+                    // As the engine does with a button's handler: printed, and the host goes on.
+                    Exception cause = e is TargetInvocationException ? e.InnerException : e;
+                    Engine.Print("[exception] press " + name + ": " + cause.GetType().Name + ": " + cause.Message);
+                }
                 return true;
             }
         }
