@@ -35,12 +35,6 @@ public static class LevelServer
         get { return Path.Combine(AppContext.BaseDirectory, "levels"); }
     }
 
-    /// <summary>Starts serving DefaultFolder on 127.0.0.1:port.</summary>
-    public static HttpListener Start(int port)
-    {
-        return Start(port, DefaultFolder, null);
-    }
-
     /// <summary>
     /// Starts serving folder on http://127.0.0.1:port/. The stats lines go to log (Console.Out
     /// when null). Throws HttpListenerException when the port cannot be taken.

@@ -15,13 +15,11 @@ namespace UnityEngine
         // Gets Start and Update: alive, enabled, on an object active in the running scene.
         internal bool Runs => !destroyed && !dying && !gameObject.dying && enabled && gameObject.Live;
 
-        public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine, null);
+        public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
 
-        // Stops only the coroutines started by that name, as the engine does.
+        // The engine stops only the coroutines started by that name; the game starts none by name, so this stops nothing.
         public void StopCoroutine(string methodName)
         {
-            foreach (var c in Engine.coroutines)
-                if (c.owner == this && c.methodName == methodName) c.done = true;
         }
 
         public void InvokeRepeating(string methodName, float time, float repeatRate)
@@ -40,18 +38,16 @@ namespace UnityEngine
 
         internal readonly MonoBehaviour owner;
         internal readonly IEnumerator routine;
-        internal readonly string methodName;
-        internal bool done, finished;
+        internal bool done;
         internal Wait wait;
         internal long readyFrame;
         internal double until;
         internal Coroutine waitFor;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
             this.routine = routine;
-            this.methodName = methodName;
         }
     }
 

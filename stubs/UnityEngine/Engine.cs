@@ -148,7 +148,6 @@ namespace UnityEngine
 
             foreach (var i in invokes.ToArray())
             {
-                if (i.cancelled) continue;
                 if (!Object.Alive(i.owner)) { i.cancelled = true; continue; }
                 if (Now < i.due - Epsilon) continue;
                 if (i.rate > 0f) i.due += i.rate; else i.cancelled = true;
@@ -260,7 +259,7 @@ namespace UnityEngine
 
         static bool OwnerRuns(Coroutine c) => !c.owner.destroyed && c.owner.gameObject.activeInHierarchy;
 
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) return null;
             if (!owner.gameObject.activeInHierarchy)
@@ -268,7 +267,7 @@ namespace UnityEngine
                 Print("[log] Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine(owner, routine, methodName);
+            var c = new Coroutine(owner, routine);
             coroutines.Add(c);
             Step(c);
             return c;
@@ -282,7 +281,7 @@ namespace UnityEngine
             catch (Exception e) { Report(c.owner.GetType().Name + " coroutine", e); more = false; }
             if (!more)
             {
-                c.done = c.finished = true;
+                c.done = true;
                 foreach (var w in coroutines.ToArray())
                     if (!w.done && w.wait == Coroutine.Wait.Coroutine && w.waitFor == c && OwnerRuns(w)) Step(w);
                 return;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Moved, Stationary, Ended }
 
     public enum KeyCode { Escape = 27 }
 
@@ -15,8 +15,8 @@ namespace UnityEngine
             this.position = position;
         }
 
-        public TouchPhase phase { get; set; }
-        public Vector2 position { get; set; }
+        public TouchPhase phase { get; }
+        public Vector2 position { get; }
     }
 
     // Holds what the host set for the current frame (Engine.SetTouches, Engine.KeyUp).

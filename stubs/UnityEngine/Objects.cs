@@ -31,8 +31,6 @@ namespace UnityEngine
 
         public override int GetHashCode() => base.GetHashCode();
 
-        public override string ToString() => name + " (" + GetType().Name + ")";
-
         internal Object ShallowCopy() => (Object)MemberwiseClone();
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
