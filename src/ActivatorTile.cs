@@ -13,8 +13,7 @@ public class ActivatorTile : Tile {
 	protected string effectString;
 
 	public ActivatorTile() : base(){
-		// The type is left as START even though Load expects an ACTIVATOR line.
-		type = TileType.START;
+		type = TileType.ACTIVATOR;
 		position.x = 0;
 		position.z = 0;
 		actorPresent = false;

@@ -15,8 +15,7 @@ public class ButtonTile : Tile {
 	protected string effectString;
 
 	public ButtonTile() : base(){
-		// The type is left as START even though Load expects a BUTTON line.
-		type = TileType.START;
+		type = TileType.BUTTON;
 		position.x = 0;
 		position.z = 0;
 		actorPresent = false;

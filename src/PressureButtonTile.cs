@@ -12,9 +12,7 @@ public class PressureButtonTile : Tile
 
 	public PressureButtonTile()
 	{
-		// Type stays START rather than PRESSURE_BUTTON, even though Load checks for
-		// PRESSURE_BUTTON.
-		this.type = TileType.START;
+		this.type = TileType.PRESSURE_BUTTON;
 		this.position.x = 0; this.position.z = 0;
 
 		this.actorPresent = false;

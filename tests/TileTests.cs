@@ -282,6 +282,7 @@ public class TileTests : World
         PressureButtonTile plate = Load<PressureButtonTile>("TILE PRESSURE_BUTTON 1 0 3 0", Model());
         var find = Board(wall, plate);
 
+        Assert.Equal(TileType.PRESSURE_BUTTON, plate.type);
         Assert.Equal("LIGHT 3 0", plate.OnStepEffect(e));
         plate.OnStep(find, e);
         Assert.True(wall.CanEnter(p, NORTH_EAST));
@@ -299,6 +300,7 @@ public class TileTests : World
         ButtonTile button = Load<ButtonTile>("TILE BUTTON 2 0 3 0", Model());
         var find = Board(wall, lever, button);
 
+        Assert.Equal(new[] { TileType.ACTIVATOR, TileType.BUTTON }, new[] { lever.type, button.type });
         lever.OnStep(find, p);
         Assert.True(wall.CanEnter(p, NORTH_EAST));
         lever.OnLeave(find, p);
