@@ -62,10 +62,9 @@ public class ActivableExitTile : Tile
 				// Changing type is what makes the board treat the tile as an exit from then on.
 				// Player steps never open it.
 				this.type = TileType.EXIT;
-				Renderer renderer = this.obj.GetComponent<Renderer>();
+				Renderer renderer = this.obj != null ? this.obj.GetComponent<Renderer>() : null;
 				if (renderer != null)
 				{
-					// This assumes obj is not null, unlike Load.
 					renderer.material.color = new Color(0.109f, 0.462f, 0f);
 				}
 			}

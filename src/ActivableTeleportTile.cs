@@ -40,9 +40,7 @@ public class ActivableTeleportTile : Tile
 	{
 		this.isActivated = bState;
 
-		// This dereferences obj without a null check, so Load with a null object throws at the
-		// SetTeleportState call.
-		for (int i = 0; i < this.obj.transform.childCount; i++)
+		for (int i = 0; this.obj != null && i < this.obj.transform.childCount; i++)
 		{
 			Transform child = this.obj.transform.GetChild(i);
 			if (child.tag == "tile_active_part")

@@ -60,7 +60,7 @@ public class SingleUpgraderTile : Tile
 			this.alreadyPressed = true;
 
 			//hide the deactivated hull
-			for (int i = 0; i < this.obj.transform.childCount; i++)
+			for (int i = 0; this.obj != null && i < this.obj.transform.childCount; i++)
 			{
 				Transform child = this.obj.transform.GetChild(i);
 				if (child.tag == "tile_active_part")

@@ -196,6 +196,27 @@ public class TileTests : World
     }
 
     [Fact]
+    public void TilesLoadedWithoutAModelStillAct()
+    {
+        Start();
+        SingleBoosterTile booster = Load<SingleBoosterTile>("TILE SINGLE_BOOSTER 0 0 2");
+        booster.OnStep(null, e);
+        Assert.Equal(2, Steps(e));
+
+        SingleUpgraderTile upgrader = Load<SingleUpgraderTile>("TILE SINGLE_UPGRADER 1 0");
+        upgrader.OnStep(null, p);
+        Assert.Equal("", upgrader.OnStepEffect(e));
+
+        ActivableExitTile exit = Load<ActivableExitTile>("TILE ACTIVABLE_EXIT 2 0");
+        exit.OnStep(null, e);
+        Assert.Equal(TileType.EXIT, exit.type);
+
+        ActivableTeleportTile pad = Load<ActivableTeleportTile>("TILE ACTIVABLE_TELEPORT 3 0 0 0 1");
+        pad.Activate();
+        Assert.Equal("", pad.OnStepEffect(p));
+    }
+
+    [Fact]
     public void RewindTileRewindsOnlyOnTheFirstStepAndOnlyForThePlayer()
     {
         Start();
