@@ -110,37 +110,38 @@ public class ActivableTeleportTile : Tile
 
 		Tile tile = Find.Invoke(this.target.x, this.target.z);
 		// MoveDirection.INVALID asks whether the target accepts an arrival that is not a walk. If
-		// the target refuses, the actor stays here and is not marked present.
-		if (this.isActivated && tile != null && tile.CanEnter(actor, MoveDirection.INVALID))
+		// the target refuses, or is a teleport sending the actor now, the actor stays here and is
+		// not marked present.
+		if (this.isActivated && tile != null && !teleportsSending.Contains(tile) && tile.CanEnter(actor, MoveDirection.INVALID))
 		{
 			SoundEffectsScript.instance.PlayTeleportSound();
 			actor.MoveTo(tile.GetPosition().x, tile.GetPosition().z);
-			// OnStep on the target runs its own effects, so two active teleports pointing at each
-			// other would recurse without end.
+			// OnStep on the target runs its own effects; while it runs, this teleport counts as
+			// sending, so a target pointing back here keeps the actor.
+			teleportsSending.Add(this);
 			tile.OnStep(Find, actor);
+			teleportsSending.Remove(this);
 		}
 	}
 
 	public override void OnLeave(Func<int, int, Tile> Find, Actor actor)
 	{
-		if (this.isActivated == false)
+		// Cleared whatever the state, since the actor may have arrived while the teleport was off.
+		if (actor != null)
 		{
-			if (actor != null)
+			if (actor.type == ActorType.PLAYER)
 			{
-				if (actor.type == ActorType.PLAYER)
-				{
-					this.playerPresent = false;
-				}
-				else
-				{
-					this.actorPresent = false;
-				}
+				this.playerPresent = false;
 			}
 			else
 			{
 				this.actorPresent = false;
-				this.playerPresent = false;
 			}
+		}
+		else
+		{
+			this.actorPresent = false;
+			this.playerPresent = false;
 		}
 	}
 

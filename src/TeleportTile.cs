@@ -76,13 +76,15 @@ public class TeleportTile : Tile {
 			Tile t = Find(target.x, target.z);
 			// This tile's flags are not set when the teleport succeeds, since the actor lands
 			// elsewhere and the target's OnStep records it there. A target that is itself a
-			// teleporter can send the actor on again.
-			if(t != null && t.CanEnter(actor, MoveDirection.INVALID)){
+			// teleporter can send the actor on again, but not back to a teleport sending it now.
+			if(t != null && !teleportsSending.Contains(t) && t.CanEnter(actor, MoveDirection.INVALID)){
 				SoundEffectsScript.instance.PlayTeleportSound ();
 				//Move
 				actor.MoveTo (t.GetPosition ().x, t.GetPosition ().z);
 				//Once we have moved we can actually setup this OnStep
+				teleportsSending.Add (this);
 				t.OnStep (Find, actor);
+				teleportsSending.Remove (this);
 			} else {
 				//If the target tile cannot be used then we stay like we stepped on ground
 				if (actor.type == ActorType.PLAYER) {

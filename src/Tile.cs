@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Collections.Generic;
 
 /// <summary>
 /// Base tile holds the grid position, the placed model and separate occupancy flags for the player
@@ -103,6 +104,9 @@ public class Tile {
 	protected bool actorPresent;
 	//used to track if the player actor is present on this tile or not
 	protected bool playerPresent;
+	//The teleports sending an actor on right now: none sends it back to one of them, so an actor
+	//stepping on one of two teleports that point at each other stays on the other.
+	protected static readonly HashSet<Tile> teleportsSending = new HashSet<Tile>();
 
 	//Gets called when an unit leaves the tile. This is always good for general housekeeping.
 	//Specifically this is what tracks if an actor is on the tile or not.

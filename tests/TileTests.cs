@@ -119,6 +119,12 @@ public class TileTests : World
         pad.OnStep(find, e);
         Assert.Equal("0 0", At(e));
         Assert.False(pad.CanEnter(p, NORTH_EAST));
+
+        // Two teleports that point at each other: the actor stays on the second.
+        TeleportTile back = Load<TeleportTile>("TILE TELEPORT 3 0 0 0"), there = Load<TeleportTile>("TILE TELEPORT 0 0 3 0");
+        there.OnStep(Board(there, back), e);
+        Assert.Equal("3 0", At(e));
+        Assert.True(back.IsGhostObstacle());
     }
 
     [Fact]
@@ -142,6 +148,10 @@ public class TileTests : World
         pad.OnStep(find, e);
         Assert.Equal("3 0", At(e));
         Assert.Contains("[sound] teleport", Output);
+
+        // On, it points at a teleport that points back: the actor stays there.
+        pad.OnStep(Board(pad, Load<TeleportTile>("TILE TELEPORT 3 0 0 0")), p);
+        Assert.Equal("3 0", At(p));
     }
 
     [Fact]
