@@ -18,7 +18,7 @@ public class BGMusicScript : MonoBehaviour
             instance = this;
         }
         else if (instance != this)
-            Destroy(this);
+            Destroy(gameObject);
     }
 
     // Use this for initialization

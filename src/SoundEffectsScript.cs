@@ -26,7 +26,7 @@ public class SoundEffectsScript : MonoBehaviour
             DontDestroyOnLoad(this);
         }
         else if(instance != this)
-            Destroy(this);
+            Destroy(gameObject);
     }
 
     void Start()

@@ -1,4 +1,5 @@
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 public class SettingsTests : World
@@ -24,6 +25,13 @@ public class SettingsTests : World
         Start();
         Run("press MainMenuPlay", "press LevelMenuBack");
         Assert.Single(Output, "[sound] music");
+
+        // A scene holding a music object of its own: that object goes, source and all.
+        GameObject second = new GameObject("BGMusic");
+        second.AddComponent<AudioSource>().clip = AudioClip.Create("music", 1, 1, 44100, false);
+        second.AddComponent<BGMusicScript>();
+        Engine.Frame();
+        Assert.True(second == null, "the second music object is destroyed");
 
         Output.Clear();
         Run("press PauseMusic", "press PlayMusic", "press StopMusic");
