@@ -2,8 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary> Ghost Enemy Actor Class </summary>
-/// $ArtificialIntelligence$ Derived _Actor
-/// @see _Actor
+/// $ArtificialIntelligence$ Derived Actor
+/// @see Actor
 class GhostEnemyActor : Actor
 {
     /// <summary> Default constructor. </summary>
@@ -17,10 +17,10 @@ class GhostEnemyActor : Actor
 
     #region Load
     /// <summary>
-    /// Load the state of the _Actor from an array of strings.
+    /// Load the state of the Actor from an array of strings.
     /// </summary>
     /// <param name="data"> The data array. </param>
-    /// <param name="o"> The gameobject of the _Actor. </param>
+    /// <param name="o"> The gameobject of the Actor. </param>
     public override bool Load(string[] data, GameObject o)
     {
         // A ghost record has exactly 4 entries: tag, type, x and z. It has no waypoints.

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary> Patrol Enemy Actor Class </summary>
-/// $ArtificialIntelligence$ Derived _Actor
-/// @see _Actor
+/// $ArtificialIntelligence$ Derived Actor
+/// @see Actor
 public class PatrolEnemyActor : Actor
 {
     /// <summary> Default constructor. </summary>
@@ -21,10 +21,10 @@ public class PatrolEnemyActor : Actor
 
     #region Load
     /// <summary>
-    /// Load the state of the _Actor from an array of strings.
+    /// Load the state of the Actor from an array of strings.
     /// </summary>
     /// <param name="data"> The data array. </param>
-    /// <param name="o"> The gameobject of the _Actor. </param>
+    /// <param name="o"> The gameobject of the Actor. </param>
     public override bool Load(string[] data, GameObject o)
     {
         // The array needs at least 6 entries and an even count: tag, type, start x and z, then x,z

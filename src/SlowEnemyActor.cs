@@ -2,8 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary> Slow Enemy Actor Class: chases the attractor, one step a turn. </summary>
-/// $ArtificialIntelligence$ Derived _Actor
-/// @see _Actor
+/// $ArtificialIntelligence$ Derived Actor
+/// @see Actor
 public class SlowEnemyActor : Actor
 {
     /// <summary> Default constructor. </summary>
@@ -17,10 +17,10 @@ public class SlowEnemyActor : Actor
 
     #region Load
     /// <summary>
-    /// Load the state of the _Actor from an array of strings.
+    /// Load the state of the Actor from an array of strings.
     /// </summary>
     /// <param name="data"> The data array. </param>
-    /// <param name="o"> The gameobject of the _Actor. </param>
+    /// <param name="o"> The gameobject of the Actor. </param>
     public override bool Load(string[] data, GameObject o)
     {
         // A record has exactly 4 entries: tag, this actor's type, x and z.
