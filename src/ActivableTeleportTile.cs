@@ -69,7 +69,7 @@ public class ActivableTeleportTile : Tile
 
 		if (this.obj != null)
 		{
-			this.obj.transform.position = new Vector3((float)this.position.x, Tile.GROUND_POSITION, (float)this.position.z);
+			this.obj.transform.position = new Vector3(this.position.x, Tile.GROUND_POSITION, this.position.z);
 		}
 
 		this.SetTeleportState(this.isActivated);

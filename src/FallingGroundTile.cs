@@ -65,7 +65,7 @@ public class FallingGroundTile : Tile
 		if (this.obj != null)
 		{
 			// Raised by 0.45 above the normal ground height, unlike the other tiles.
-			this.obj.transform.position = new Vector3((float)this.position.x, 0.45f + Tile.GROUND_POSITION, (float)this.position.z);
+			this.obj.transform.position = new Vector3(this.position.x, 0.45f + Tile.GROUND_POSITION, this.position.z);
 		}
 
 		return true;

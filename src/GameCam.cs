@@ -40,7 +40,7 @@ public class GameCam : MonoBehaviour
                     // height. With size 5 on 1000 pixels, a 100-pixel drag moves the camera 1
                     // unit. The sign is negated so the board follows the finger.
                     Vector3 offset = -(touch.position - oldScreenPos) *
-                        Camera.main.orthographicSize / (float)Camera.main.pixelHeight * 2f;
+                        Camera.main.orthographicSize / Camera.main.pixelHeight * 2f;
                     // The offset is applied from the saved start position, not added each frame,
                     // so it does not build up.
                     Camera.main.transform.position = oldCameraPos + Camera.main.transform.TransformDirection(offset);

@@ -393,7 +393,7 @@ public class GameLoop : MonoBehaviour
 
         // The exit model spawned under ExitDummy stays at the player's square while the level
         // shrinks; ActivateLevel removes it.
-        Instantiate(ExitPfb, new Vector3(player.GetPosition().x, Tile.GROUND_POSITION, (float)player.GetPosition().z), Quaternion.identity, ExitDummy.transform);
+        Instantiate(ExitPfb, new Vector3(player.GetPosition().x, Tile.GROUND_POSITION, player.GetPosition().z), Quaternion.identity, ExitDummy.transform);
 
         while (elapsedTime < seconds)
         {
@@ -477,7 +477,7 @@ public class GameLoop : MonoBehaviour
             {
                 enemy.AddSteps();
                 SoundEffectsScript.instance.PlayPlayerLostSound();
-                Instantiate(LoseRayPfb, new Vector3(player.GetPosition().x, 20.5f, (float)player.GetPosition().z), Quaternion.identity);
+                Instantiate(LoseRayPfb, new Vector3(player.GetPosition().x, 20.5f, player.GetPosition().z), Quaternion.identity);
                 yield return StartCoroutine(LoseEffect(enemy.GetAvatar()));
                 lstate = LevelState.PLAYER_LOST;
                 isTurnProcessorRunning = false;
@@ -541,7 +541,7 @@ public class GameLoop : MonoBehaviour
                     {
                         enemy.AddSteps();
                         SoundEffectsScript.instance.PlayPlayerLostSound();
-                        Instantiate(LoseRayPfb, new Vector3(player.GetPosition().x, 20.5f, (float)player.GetPosition().z), Quaternion.identity);
+                        Instantiate(LoseRayPfb, new Vector3(player.GetPosition().x, 20.5f, player.GetPosition().z), Quaternion.identity);
                         yield return StartCoroutine(LoseEffect(enemy.GetAvatar()));
                         lstate = LevelState.PLAYER_LOST;
                         isTurnProcessorRunning = false;
@@ -609,8 +609,8 @@ public class GameLoop : MonoBehaviour
             }
 
             SoundEffectsScript.instance.PlayPlayerWonSound();
-            Instantiate(WinRayPfb, new Vector3(player.GetPosition().x, 20.5f, (float)player.GetPosition().z), Quaternion.identity);
-            yield return StartCoroutine(WinEffect(new Vector3(player.GetPosition().x, Actor.GROUND_POSITION, (float)player.GetPosition().z)));
+            Instantiate(WinRayPfb, new Vector3(player.GetPosition().x, 20.5f, player.GetPosition().z), Quaternion.identity);
+            yield return StartCoroutine(WinEffect(new Vector3(player.GetPosition().x, Actor.GROUND_POSITION, player.GetPosition().z)));
             lstate = LevelState.PLAYER_WON;
             isTurnProcessorRunning = false;
             yield break;
@@ -1116,7 +1116,7 @@ public class GameLoop : MonoBehaviour
                 go.SetActive(true);
 
             player.SetActive(true);
-            Instantiate(FreezePfb, new Vector3(player.GetPosition().x, 20.5f, (float)player.GetPosition().z), Quaternion.identity);
+            Instantiate(FreezePfb, new Vector3(player.GetPosition().x, 20.5f, player.GetPosition().z), Quaternion.identity);
 
             yield return new WaitForSeconds(0.25f);
         }
@@ -1124,7 +1124,7 @@ public class GameLoop : MonoBehaviour
         {
             //Whole level is active already, just spawn the player faster
             player.SetActive(true);
-            Instantiate(FreezePfb, new Vector3(player.GetPosition().x, 20.5f, (float)player.GetPosition().z), Quaternion.identity);
+            Instantiate(FreezePfb, new Vector3(player.GetPosition().x, 20.5f, player.GetPosition().z), Quaternion.identity);
             yield return new WaitForSeconds(0.7f);
         }
 
@@ -1762,7 +1762,7 @@ public class GameLoop : MonoBehaviour
         {
             int x = System.Convert.ToInt32(cols[1]);
             int z = System.Convert.ToInt32(cols[2]);
-            Instantiate(LightPfb, new Vector3((float)x, 20.5f, (float)z), Quaternion.identity);
+            Instantiate(LightPfb, new Vector3(x, 20.5f, z), Quaternion.identity);
         }
         else if (cols[0] == "COMPLETE_ACHIEVEMENT")
         {
@@ -1792,7 +1792,7 @@ public class GameLoop : MonoBehaviour
                     cur_tile.OnLeave(FindTarget, enemy);
                 enemy.Respawn();
                 enemy.ResetSteps();
-                Instantiate(FreezePfb, new Vector3(enemy.GetPosition().x, 20.5f, (float)enemy.GetPosition().z), Quaternion.identity);
+                Instantiate(FreezePfb, new Vector3(enemy.GetPosition().x, 20.5f, enemy.GetPosition().z), Quaternion.identity);
                 Tile next_tile = FindTarget(enemy.GetPosition().x, enemy.GetPosition().z);
                 if (next_tile != null)
                     next_tile.OnStep(FindTarget, enemy);

@@ -35,7 +35,7 @@ public class SingleRewindTile : Tile
 
 		if (this.obj != null)
 		{
-			this.obj.transform.position = new Vector3((float)this.position.x, Tile.GROUND_POSITION, (float)this.position.z);
+			this.obj.transform.position = new Vector3(this.position.x, Tile.GROUND_POSITION, this.position.z);
 		}
 
 		return true;
