@@ -203,15 +203,15 @@ public class GameState : MonoBehaviour {
     /// </summary>
     public bool AchiComplete(AchievementName name) {
         uint id = (uint) name;
-        bool tempResult = gdata.achiCompleted[id];
+        bool wasCompleted = gdata.achiCompleted[id];
         gdata.achiCompleted[id] = true;
 
         // play sound only if first time completed
-        if(!tempResult) {
+        if(!wasCompleted) {
             SoundEffectsScript.instance.PlayAchievementEarnedSound();
         }
 
-        return tempResult;
+        return wasCompleted;
     }
 
     public bool AchiIsCompleted(AchievementName name) {
@@ -219,11 +219,11 @@ public class GameState : MonoBehaviour {
     }
 
     /// <summary>
-    /// Checked overload for ids from outside. Ids of 39 or more read as not completed instead of
-    /// indexing the array.
+    /// Checked overload for ids from outside. Ids of ACHI_LAST or more read as not completed instead
+    /// of indexing the array.
     /// </summary>
     public bool AchiIsCompleted(uint id) {
-        if(id < 39) {
+        if(id < (uint) AchievementName.ACHI_LAST) {
             return gdata.achiCompleted[id];
         } else {
             return false;
@@ -640,10 +640,10 @@ public class GameState : MonoBehaviour {
     public void SaveGameData() {
         FileStream stream = null;
         try {
-            BinaryFormatter bf1 = new BinaryFormatter(); 
+            BinaryFormatter formatter = new BinaryFormatter(); 
             stream = File.Create(Application.persistentDataPath + "/pgd.dat");
             if(gdata != null) {
-                bf1.Serialize(stream, gdata);
+                formatter.Serialize(stream, gdata);
             }
         } catch (Exception e) {
             Debug.Log("Failed to save persistent game data: " + e.Message);
@@ -657,10 +657,10 @@ public class GameState : MonoBehaviour {
         // the other.
         stream = null;
         try {
-            BinaryFormatter bf2 = new BinaryFormatter (); 
+            BinaryFormatter formatter = new BinaryFormatter (); 
             stream = File.Create(Application.persistentDataPath + "/sts.dat");
             if(gstats != null) {
-                bf2.Serialize(stream, gstats);
+                formatter.Serialize(stream, gstats);
             }
         } catch (Exception e) {
             Debug.Log("Failed to save persistent game stats: " + e.Message);
@@ -678,11 +678,11 @@ public class GameState : MonoBehaviour {
     public void LoadGameData() {
         FileStream file = null;
         try {
-            BinaryFormatter bf1 = new BinaryFormatter();
+            BinaryFormatter formatter = new BinaryFormatter();
             // Restricts which types the save files may create. See SaveDataBinder.
-            bf1.Binder = new SaveDataBinder();
+            formatter.Binder = new SaveDataBinder();
             file = File.Open(Application.persistentDataPath + "/pgd.dat", FileMode.Open);
-            gdata = (PersistentGameData) bf1.Deserialize(file);
+            gdata = (PersistentGameData) formatter.Deserialize(file);
         } catch (Exception e) {
             Debug.Log("Failed to load persistent game data: " + e.Message);
         } finally {
@@ -693,10 +693,10 @@ public class GameState : MonoBehaviour {
 
         file = null;
         try {
-            BinaryFormatter bf2 = new BinaryFormatter();
-            bf2.Binder = new SaveDataBinder();
+            BinaryFormatter formatter = new BinaryFormatter();
+            formatter.Binder = new SaveDataBinder();
             file = File.Open(Application.persistentDataPath + "/sts.dat", FileMode.Open);
-            gstats = (PersistentGameStats) bf2.Deserialize(file);
+            gstats = (PersistentGameStats) formatter.Deserialize(file);
         } catch (Exception e) {
             Debug.Log("Failed to load persistent game stats: " + e.Message);
         } finally {
