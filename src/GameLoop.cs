@@ -292,17 +292,17 @@ public class GameLoop : MonoBehaviour
         // random 0 or 90 degree turn.
         foreach (Vector3 v in candyPositions)
         {
-            int candyType = Random.Range(0, 8);
-            var candy = Instantiate(CandyPfbs[candyType], v, Quaternion.identity);
+            int roll = Random.Range(0, 8);
+            var candy = Instantiate(CandyPfbs[roll], v, Quaternion.identity);
 
-            candyType = Random.Range(0, 100);
-            if (candyType % 2 == 0)
+            roll = Random.Range(0, 100);
+            if (roll % 2 == 0)
                 candy.transform.localScale = new Vector3(0.9f, 0.9f, 0.9f);
             else
                 candy.transform.localScale = new Vector3(0.7f, 0.7f, 0.7f);
 
-            candyType = Random.Range(0, 100);
-            if (candyType % 2 == 0)
+            roll = Random.Range(0, 100);
+            if (roll % 2 == 0)
                 candy.transform.Rotate(0, 0, 0);
             else
                 candy.transform.Rotate(0, 90, 0);

@@ -44,9 +44,8 @@ public class RetractableWall : Tile {
 		position.z = Convert.ToInt32 (data [3]);
 
 		//Get if this is a wall or not
-		int temp = Convert.ToInt32(data [4]);
 		// Only the value 1 starts the wall raised; any other number starts it lowered.
-		iswall = (temp == 1);
+		iswall = (Convert.ToInt32(data [4]) == 1);
 
 		obj = o;
 		if (iswall) {
