@@ -7,7 +7,7 @@ public class FBIntegration : MonoBehaviour
     /// <summary>
     /// The field is declared but never assigned.
     /// </summary>
-    private static InitDelegate t;
+    private static InitDelegate initCallback;
     /// <summary> Instance handle. </summary>
     public static FBIntegration instance;
 

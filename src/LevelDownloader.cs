@@ -75,13 +75,13 @@ public class LevelDownloader : MonoBehaviour {
 			if (normalCache == null) {
 				try {
 					// Load the cache file
-					TextAsset cacheStream = Resources.Load<TextAsset>("Levels/normalcache");
-					if (cacheStream == null) {
+					TextAsset cacheFile = Resources.Load<TextAsset>("Levels/normalcache");
+					if (cacheFile == null) {
 						Debug.Log("Premium Normal Cache file not found");
 						return false;
 					}
 					// Deserialize from string
-					normalCache = JsonUtility.FromJson<LevelCache>(cacheStream.text);
+					normalCache = JsonUtility.FromJson<LevelCache>(cacheFile.text);
 					if (normalCache == null) {
 						Debug.Log("Premium Normal Cache file failed to deserialize");
 						return false;
@@ -111,13 +111,13 @@ public class LevelDownloader : MonoBehaviour {
 			if (hardCache == null) {
 				try {
 					// Load the cache file
-					TextAsset cacheStream = Resources.Load<TextAsset>("Levels/hardcache");
-					if (cacheStream == null) {
+					TextAsset cacheFile = Resources.Load<TextAsset>("Levels/hardcache");
+					if (cacheFile == null) {
 						Debug.Log("Premium Hard Cache file not found");
 						return false;
 					}
 					// Deserialize from string
-					hardCache = JsonUtility.FromJson<LevelCache>(cacheStream.text);
+					hardCache = JsonUtility.FromJson<LevelCache>(cacheFile.text);
 					if (hardCache == null) {
 						Debug.Log("Premium Hard Cache file failed to deserialize");
 						return false;
@@ -146,13 +146,13 @@ public class LevelDownloader : MonoBehaviour {
 			if (insaneCache == null) {
 				try {
 					// Load the cache file
-					TextAsset cacheStream = Resources.Load<TextAsset>("Levels/insanecache");
-					if (cacheStream == null) {
+					TextAsset cacheFile = Resources.Load<TextAsset>("Levels/insanecache");
+					if (cacheFile == null) {
 						Debug.Log("Premium Insane Cache file not found");
 						return false;
 					}
 					// Deserialize from string
-					insaneCache = JsonUtility.FromJson<LevelCache>(cacheStream.text);
+					insaneCache = JsonUtility.FromJson<LevelCache>(cacheFile.text);
 					if (insaneCache == null) {
 						Debug.Log("Premium Insane Cache file failed to deserialize");
 						return false;
@@ -429,8 +429,8 @@ public class LevelDownloader : MonoBehaviour {
 	/// digits, so 0x0A becomes 0a, and the full hash is always 32 characters long.
 	/// </summary>
 	public static string GetLevelHashCode(string level_data) {
-		UTF8Encoding utftable = new UTF8Encoding();
-		byte[] bdata = utftable.GetBytes(level_data);
+		UTF8Encoding utf8 = new UTF8Encoding();
+		byte[] bdata = utf8.GetBytes(level_data);
 		MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
 		byte[] hdata = md5.ComputeHash(bdata);
 		string result = string.Empty;
