@@ -33,27 +33,27 @@ public static class Host
     /// <summary> Runs one command and then 3 s of game time; false for a command it does not know. </summary>
     public static bool Run(string line)
     {
-        string[] w = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-        if (w.Length == 0)
+        string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0)
             return true;
-        float[] n = w.Skip(1).Select(s => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : 0f).ToArray();
-        switch (w[0])
+        float[] numbers = words.Skip(1).Select(s => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : 0f).ToArray();
+        switch (words[0])
         {
             case "tap":
-                Touch(TouchPhase.Began, n[0], n[1]);
-                Touch(TouchPhase.Ended, n[0], n[1]);
+                Touch(TouchPhase.Began, numbers[0], numbers[1]);
+                Touch(TouchPhase.Ended, numbers[0], numbers[1]);
                 break;
             case "swipe":
-                Touch(TouchPhase.Began, n[0], n[1]);
-                Touch(TouchPhase.Moved, n[2], n[3]);
-                Touch(TouchPhase.Ended, n[2], n[3]);
+                Touch(TouchPhase.Began, numbers[0], numbers[1]);
+                Touch(TouchPhase.Moved, numbers[2], numbers[3]);
+                Touch(TouchPhase.Ended, numbers[2], numbers[3]);
                 break;
             case "touch":
-                Touch(TouchPhase.Began, n[0], n[1]);
+                Touch(TouchPhase.Began, numbers[0], numbers[1]);
                 fingerDown = true;
                 break;
             case "move":
-                Touch(TouchPhase.Moved, n[0], n[1]);
+                Touch(TouchPhase.Moved, numbers[0], numbers[1]);
                 break;
             case "release":
                 Touch(TouchPhase.Ended, finger.x, finger.y);
@@ -64,11 +64,11 @@ public static class Host
                 Frame();
                 break;
             case "press":
-                if (!Press(w[1], w.Length > 2 ? w[2] : null))
-                    Engine.Print("nothing active has " + w[1]);
+                if (!Press(words[1], words.Length > 2 ? words[2] : null))
+                    Engine.Print("nothing active has " + words[1]);
                 break;
             case "wait":
-                Advance(n[0]);
+                Advance(numbers[0]);
                 break;
             case "pause":
                 Engine.Pause(true);

@@ -67,7 +67,7 @@ public static class Scenes
         return Make(name, parent, typeof(Text)).GetComponent<Text>();
     }
 
-    static Button Press(string name, GameObject parent = null)
+    static Button MakeButton(string name, GameObject parent = null)
     {
         return Make(name, parent, typeof(Button)).GetComponent<Button>();
     }
@@ -90,7 +90,7 @@ public static class Scenes
         Make("Background", typeof(BackgroundAnimScript));
         GameObject canvas = Make("Canvas");
         MainMenuUpdate menu = Make("MainMenuUpdate", typeof(MainMenuUpdate)).GetComponent<MainMenuUpdate>();
-        menu.challengeButton = Press("ChallengeButton", canvas);
+        menu.challengeButton = MakeButton("ChallengeButton", canvas);
         menu.challengeWarning = Make("ChallengeWarning", canvas);
         menu.versionText = Label("VersionText", canvas);
         menu.versionNewIndicator = Panel("NewVersionIndicator", canvas);
@@ -127,8 +127,8 @@ public static class Scenes
         daily.messagePanel = Panel("MessagePanel", canvas);
         daily.messagePanelText = Label("MessageText", daily.messagePanel);
         daily.progressText = Label("ProgressText", canvas);
-        daily.premiumButtons = new[] { Press("PremiumNormalButton", canvas), Press("PremiumHardButton", canvas),
-            Press("PremiumInsaneButton", canvas) };
+        daily.premiumButtons = new[] { MakeButton("PremiumNormalButton", canvas), MakeButton("PremiumHardButton", canvas),
+            MakeButton("PremiumInsaneButton", canvas) };
     }
 
     static void GameWorld()
@@ -157,12 +157,12 @@ public static class Scenes
         game.VictoryPanelNextLevel = Make("NextLevelButton", game.VictoryPanel, typeof(Button));
         game.victoryPanelProgressText = Label("VictoryProgressText", game.VictoryPanel);
         game.victoryPanelButtons = new[] { game.VictoryPanelNextLevel.GetComponent<Button>(),
-            Press("VictoryRestartButton", game.VictoryPanel), Press("VictoryMenuButton", game.VictoryPanel) };
+            MakeButton("VictoryRestartButton", game.VictoryPanel), MakeButton("VictoryMenuButton", game.VictoryPanel) };
 
         game.DefeatPanel = Panel("DefeatPanel", canvas);
         game.defeatPanelProgressText = Label("DefeatProgressText", game.DefeatPanel);
-        game.defeatPanelButtons = new[] { Press("DefeatRestartButton", game.DefeatPanel),
-            Press("DefeatMenuButton", game.DefeatPanel) };
+        game.defeatPanelButtons = new[] { MakeButton("DefeatRestartButton", game.DefeatPanel),
+            MakeButton("DefeatMenuButton", game.DefeatPanel) };
 
         game.MessagePanel = Panel("MessagePanel", canvas);
         game.MessagePanelText = Make("MessageText", game.MessagePanel, typeof(Text));
